@@ -101,11 +101,9 @@ internal class Module
 		byte[] arr;
 		// Data holds gtrid then bqual back to back; gtrid 8 and bqual 4 copy 12 bytes starting at
 		// offset 12.
-		int _num = *((int*)xid + 1) + *((int*)xid + 2);
-		int num = _num;
+		int num = *((int*)xid + 1) + *((int*)xid + 2);
 
 		arr = new byte[num];
-		arr.Initialize();
 		// With both lengths zero the array stays empty and no native memory is read.
 		if (num != 0)
 		{
