@@ -117,15 +117,11 @@ internal class Module
 	{
 		*(int*)xid = oplXID.FormatId;
 		*((int*)xid + 1) = oplXID.GtridLength;
-
-		int a = oplXID.BqualLength;
-
-		*((int*)xid + 2) = a;
+		*((int*)xid + 2) = oplXID.BqualLength;
 
 		// Only gtrid plus bqual bytes are written; the rest of the data area keeps its old
 		// contents.
-		int _num = *((int*)xid + 1) + a;
-		int num = _num;
+		int num = oplXID.GtridLength + oplXID.BqualLength;
 		IntPtr intPtr = new IntPtr((byte*)xid + 12);
 
 		Marshal.Copy(oplXID.Data, 0, intPtr, num);
