@@ -82,7 +82,7 @@ internal class Module
 				i += 1;
 				// Entries are 140 bytes apart: a 12-byte header plus a 128-byte data area, so the
 				// third entry starts at byte 280.
-				xid = (xid_t*)((byte*)xid + 140);
+				xid += 1;
 			}
 			while (i < ret);
 		}
